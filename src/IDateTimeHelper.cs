@@ -1,0 +1,14 @@
+using System;
+using CommonUtilities.Database;
+using CommonUtilities.Localization;
+
+namespace CommonUtilities
+{
+    /// <summary>
+    /// Gives code a single place to get the current time instead of reading DateTime directly.
+    /// </summary>
+    public interface IDateTimeHelper
+    {
+        DateTime GetNow();
+    }
+}

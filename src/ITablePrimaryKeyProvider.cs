@@ -1,0 +1,14 @@
+#nullable enable
+using CommonUtilities.Localization;
+using CommonUtilities.Server;
+
+namespace CommonUtilities
+{
+    public interface ITablePrimaryKeyProvider
+    {
+        /// <summary>
+        /// Succeeds only for a table with one primary key column, returned in the out parameter.
+        /// </summary>
+        bool TryGetTableSinglePrimaryKeyName(string tableName, out string primaryKeyColumn);
+    }
+}

@@ -1,0 +1,60 @@
+using System;
+using System.Diagnostics;
+using GrapeCity.Forguncy.Plugin;
+
+namespace CommonUtilities
+{
+    public class VersionHelper
+    {
+        /// <summary>
+        /// When set by the Mock methods, these override the file lookup; once set they are never
+        /// cleared back to null.
+        /// </summary>
+        private static Version dVersion;
+        private static Version sVersion;
+
+        public static void MockDesignerVersion(Version version)
+        {
+            dVersion = version;
+        }
+
+        public static void MockServerVersion(Version version)
+        {
+            sVersion = version;
+        }
+
+        /// <summary>
+        /// The file is read again on every call while no mock is set.
+        /// </summary>
+        public static Version GetDesignerVersion(string fileName)
+        {
+            if (dVersion == null)
+            {
+                var version = GetCurrentExecuteAssmblyVersion(fileName);
+                return version;
+            }
+
+            return dVersion;
+        }
+
+        public static Version GetServerVersion(string fileName)
+        {
+            if (sVersion == null)
+            {
+                var version = GetCurrentExecuteAssmblyVersion(fileName);
+                return version;
+            }
+
+            return sVersion;
+        }
+
+        private static Version GetCurrentExecuteAssmblyVersion(string fileName)
+        {
+            var info = FileVersionInfo.GetVersionInfo(fileName);
+            // FileVersion is null when the file has no version resource, and then this Version
+            // constructor throws; a malformed string throws a format error.
+            var version = new Version(info.FileVersion);
+            return version;
+        }
+    }
+}
