@@ -3,11 +3,6 @@ using System;
 using System.Data;
 using System.IO;
 using System.Security.Principal;
-using Forguncy.Database;
-using Forguncy.Enums;
-using Forguncy.Migration;
-using Forguncy.Security;
-using Forguncy.Storage;
 
 namespace CommonUtilities
 {

@@ -1,6 +1,4 @@
 using System;
-using CommonUtilities.Database;
-using CommonUtilities.Localization;
 
 namespace CommonUtilities
 {

@@ -1,5 +1,3 @@
-using CommonUtilities.Http;
-using CommonUtilities.Localization;
 using System.Collections;
 using System.Collections.Generic;
 using System.Net;

@@ -1,9 +1,6 @@
-using CommonLocalization;
-using CommonUtilities.Server;
 using Forguncy.Common;
 using System;
 using System.Security.Cryptography;
-using ForguncyResource.SimpleEncrypt;
 
 namespace CommonUtilities
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Forguncy.Common;
-using Forguncy.Management;
 
 namespace CommonUtilities
 {

@@ -1,6 +1,4 @@
-using CommonUtilities.Platform;
 using Forguncy.Common;
-using Forguncy.Utils;
 
 namespace CommonUtilities
 {

@@ -4,9 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using CommonUtilities.Http;
-using CommonUtilities.Localization;
-using CommonUtilities.Server;
 
 namespace CommonUtilities
 {

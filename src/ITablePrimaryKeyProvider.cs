@@ -1,6 +1,4 @@
 #nullable enable
-using CommonUtilities.Localization;
-using CommonUtilities.Server;
 
 namespace CommonUtilities
 {

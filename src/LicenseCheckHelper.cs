@@ -1,12 +1,8 @@
 using CommonUtilities;
-using CommonUtilities.Localization;
 using Forguncy.Common;
-using ForguncyResource;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
-using CommonUtilities.Http;
-using CommonUtilities.Server;
 
 namespace CommonUtilities
 {

@@ -1,5 +1,3 @@
-using Forguncy.AllFunctions;
-using Forguncy.ServerUtils;
 
 namespace CommonUtilities
 {

@@ -1,4 +1,3 @@
-using GrapeCity.Forguncy.Cache;
 using StackExchange.Redis;
 using System;
 using System.Collections.Generic;

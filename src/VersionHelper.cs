@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using GrapeCity.Forguncy.Plugin;
 
 namespace CommonUtilities
 {

@@ -6,7 +6,6 @@ using System.IO;
 using System.Xml;
 using System.Xml.Serialization;
 using Forguncy.Properties;
-using GrapeCity.Forguncy.Parser.Common;
 
 namespace CommonUtilities.Configuration
 {

@@ -1,5 +1,3 @@
-using Forguncy.Common.Json.Converter;
-using Forguncy.Locale;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

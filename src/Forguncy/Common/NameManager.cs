@@ -1,4 +1,3 @@
-using Forguncy.Locale;
 using System;
 using System.Collections.Generic;
 using System.Linq;
