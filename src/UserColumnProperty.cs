@@ -114,7 +114,7 @@ namespace CommonUtilities
         /// key - organizationId;
         /// value - 本部门下的部门成员
         /// </summary>
-        public Dictionary<int, List<OrganizationMemberInfo>> OrganizationMemberDic { get; set; } = new Dictionary<int, List<OrganizationMemberInfo>>();
+        public Dictionary<int, List<OrganizationMemberUserInfo>> OrganizationMemberDic { get; set; } = new Dictionary<int, List<OrganizationMemberUserInfo>>();
 
         /// <summary>
         /// Not serialized, so after deserializing this dictionary is empty and has to be rebuilt.

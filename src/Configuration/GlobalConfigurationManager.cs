@@ -208,5 +208,22 @@ namespace CommonUtilities.Configuration
         }
 
         #endregion
+
+        /// <summary>
+        /// "mysql" and "sqlserver" match in any case; anything else, null included, gives
+        /// undefined.
+        /// </summary>
+        public static UserServiceExternalSqlType ParseUserServiceExternalSqlType(string sqlType)
+        {
+            if (string.Equals(sqlType, nameof(UserServiceExternalSqlType.mysql), StringComparison.OrdinalIgnoreCase))
+            {
+                return UserServiceExternalSqlType.mysql;
+            }
+            if (string.Equals(sqlType, nameof(UserServiceExternalSqlType.sqlserver), StringComparison.OrdinalIgnoreCase))
+            {
+                return UserServiceExternalSqlType.sqlserver;
+            }
+            return UserServiceExternalSqlType.undefined;
+        }
     }
 }

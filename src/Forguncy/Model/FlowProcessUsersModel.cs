@@ -1,7 +1,9 @@
 using Forguncy.Properties;
+using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Xml.Serialization;
 
 namespace Forguncy.Model
 {
@@ -254,6 +256,22 @@ namespace Forguncy.Model
         public List<FlowProcessRole> Groups { get; set; }
 
         public List<FlowProcessRole> CustomProperties { get; set; }
+
+        /// <summary>
+        /// Gives the user roles of the group with the given name. Not serialized and not cloned:
+        /// a subclass sets it in its constructor.
+        /// </summary>
+        [JsonIgnore]
+        [XmlIgnore]
+        public Func<string, IEnumerable<FlowProcessRole>> GroupUserRoleFinder { get; set; }
+
+        /// <summary>
+        /// Gives the user role a custom property role stands for. Not serialized and not cloned:
+        /// a subclass sets it in its constructor.
+        /// </summary>
+        [JsonIgnore]
+        [XmlIgnore]
+        public Func<FlowProcessRole, FlowProcessRole> CustomPropertyUserRoleFinder { get; set; }
 
         /// <summary>
         /// Activator keeps the runtime type, so subclasses get clones of their own type; they must
