@@ -93,15 +93,15 @@ namespace CommonUtilities
         {
             if (string.IsNullOrEmpty(emailSettings.FromAddress))
             {
-                throw new ArgumentNullException(Resources.Error_SMTP_FromAddressNull, nameof(emailSettings.FromAddress));
+                throw new ArgumentNullException(nameof(emailSettings.FromAddress), Resources.Error_SMTP_FromAddressNull);
             }
             if (string.IsNullOrEmpty(emailSettings.HostName))
             {
-                throw new ArgumentNullException(Resources.Error_SMTP_HostNameNull, nameof(emailSettings.HostName));
+                throw new ArgumentNullException(nameof(emailSettings.HostName), Resources.Error_SMTP_HostNameNull);
             }
             if (!emailSettings.HostPort.HasValue)
             {
-                throw new ArgumentNullException(Resources.Error_SMTP_HostPortNumberNull, nameof(emailSettings.HostPort));
+                throw new ArgumentNullException(nameof(emailSettings.HostPort), Resources.Error_SMTP_HostPortNumberNull);
             }
         }
 
