@@ -419,7 +419,8 @@ namespace CommonUtilities
 
                         if (!string.IsNullOrEmpty(ignoreItemByMissedAssembly))
                         {
-                            if (name == ignoreItemByMissedAssembly)
+                            // An empty element has no end tag, so it must not raise the level.
+                            if (name == ignoreItemByMissedAssembly && !r.IsEmptyElement)
                             {
                                 ignoreItemLevel++;
                             }
@@ -438,8 +439,11 @@ namespace CommonUtilities
                         {
                             TraceHelper.TraceException(e, null, nameof(DeserializeList));
                             MissedAssemblyErrors.Add(e.Message);
-                            ignoreItemByMissedAssembly = name;
-                            ignoreItemLevel++;
+                            if (!isEmpty)
+                            {
+                                ignoreItemByMissedAssembly = name;
+                                ignoreItemLevel++;
+                            }
                         }
 
                         if (!string.IsNullOrEmpty(ignoreItemByMissedAssembly))
