@@ -271,12 +271,19 @@ namespace CommonUtilities
             }
             finally
             {
-                if (httpListener.IsListening)
+                // Mono's Dispose after a failed Start binds the port again and throws; ignore it.
+                try
                 {
-                    httpListener.Close();
-                }
+                    if (httpListener.IsListening)
+                    {
+                        httpListener.Close();
+                    }
 
-                ((IDisposable)httpListener).Dispose();
+                    ((IDisposable)httpListener).Dispose();
+                }
+                catch
+                {
+                }
             }
 
             return true;
