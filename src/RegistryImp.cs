@@ -88,8 +88,7 @@ namespace CommonUtilities
             {
                 dataDic.Add(key, value);
             }
-            // Writes type names into the JSON, while reads use TypeNameHandling.None, so values
-            // come back as JSON tokens or primitives rather than the original types.
+            // Writes type names into the JSON, so that Get gives values back as their own types.
             var stringData = JsonConvert.SerializeObject(dataDic, new JsonSerializerSettings() { TypeNameHandling = TypeNameHandling.All });
             File.WriteAllText(SystemConfigDef.LinuxRegFilePath, Protect.CryptProtectCommonString(stringData, haskey));
         }
@@ -107,7 +106,7 @@ namespace CommonUtilities
                 {
                     try
                     {
-                        Dictionary<string, object> data = JsonConvert.DeserializeObject<Dictionary<string, object>>(Protect.CryptUnProtectCommonString(File.ReadAllText(SystemConfigDef.LinuxRegFilePath), haskey), new JsonSerializerSettings() { TypeNameHandling = TypeNameHandling.None });
+                        Dictionary<string, object> data = JsonConvert.DeserializeObject<Dictionary<string, object>>(Protect.CryptUnProtectCommonString(File.ReadAllText(SystemConfigDef.LinuxRegFilePath), haskey), new JsonSerializerSettings() { TypeNameHandling = TypeNameHandling.All });
                         string key = string.Format("{0}_{1}", root, path);
                         if (data != null && data.ContainsKey(key))
                         {
