@@ -13,7 +13,6 @@ namespace CommonUtilities
             GC.Collect();
             GC.WaitForPendingFinalizers();
             GC.Collect();
-            GC.WaitForFullGCComplete();
             GC.Collect();
         }
     }
