@@ -17,12 +17,7 @@ namespace CommonUtilities.Tests
     {
         private readonly string _root = Path.Combine(Path.GetTempPath(), "ssl-" + Guid.NewGuid().ToString("N"));
         private readonly string _oldDirectory = Environment.CurrentDirectory;
-        private readonly Func<ISslRegister> _oldFactory = SslRegisterFactory.GetInstance;
-        private readonly IInstallInfo _oldInstallInfo = InstallInjector.InstallInfo;
-        private readonly string _oldInstallLang = Injectors.InstallLang;
-        private readonly bool _oldIsAdmin = SystemUserHelper.IsAdmin;
-        private readonly Func<System.Collections.Generic.List<EraInfoItem>> _oldEraInfo = Injectors.GetEraInfoList;
-        private readonly Func<ForguncySystemInfo> _oldSystemInfo = Injectors.GetForguncySystemInfo;
+        private readonly StartupState _startupState = new StartupState();
         private readonly ISslRegister _register;
 
         public SslTests()
@@ -37,12 +32,7 @@ namespace CommonUtilities.Tests
         public void Dispose()
         {
             Environment.CurrentDirectory = _oldDirectory;
-            SslRegisterFactory.GetInstance = _oldFactory;
-            InstallInjector.InstallInfo = _oldInstallInfo;
-            Injectors.InstallLang = _oldInstallLang;
-            SystemUserHelper.IsAdmin = _oldIsAdmin;
-            Injectors.GetEraInfoList = _oldEraInfo;
-            Injectors.GetForguncySystemInfo = _oldSystemInfo;
+            _startupState.Dispose();
             Directory.Delete(_root, true);
         }
 

@@ -1,0 +1,10 @@
+namespace PluginRef
+{
+    public static class Shared
+    {
+        public static string Name()
+        {
+            return "shared";
+        }
+    }
+}
