@@ -799,7 +799,7 @@ namespace Forguncy.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to The password must contain upper case letters, lower case letters, digits and symbols..
+        ///   Looks up a localized string similar to The password must contain at least three of these: upper case letters, lower case letters, digits and symbols..
         /// </summary>
         public static string PasswordShouldBeStrong {
             get {
