@@ -63,7 +63,7 @@ namespace CommonUtilities
             {
                 try
                 {
-                    dataDic = JsonConvert.DeserializeObject<Dictionary<string, object>>(Protect.CryptUnProtectCommonString(File.ReadAllText(SystemConfigDef.LinuxRegFilePath), haskey), new JsonSerializerSettings() { TypeNameHandling = TypeNameHandling.None });
+                    dataDic = JsonConvert.DeserializeObject<Dictionary<string, object>>(Protect.CryptUnProtectCommonString(File.ReadAllText(SystemConfigDef.LinuxRegFilePath), haskey), new JsonSerializerSettings() { TypeNameHandling = TypeNameHandling.All });
                 }
                 catch (Exception ex)
                 {
@@ -88,7 +88,7 @@ namespace CommonUtilities
             {
                 dataDic.Add(key, value);
             }
-            // Writes type names into the JSON, so that Get gives values back as their own types.
+            // Reads and writes both use type names, so every stored value keeps its own type.
             var stringData = JsonConvert.SerializeObject(dataDic, new JsonSerializerSettings() { TypeNameHandling = TypeNameHandling.All });
             File.WriteAllText(SystemConfigDef.LinuxRegFilePath, Protect.CryptProtectCommonString(stringData, haskey));
         }

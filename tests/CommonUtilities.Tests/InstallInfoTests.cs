@@ -89,6 +89,18 @@ namespace CommonUtilities.Tests
         }
 
         [Fact]
+        public void InstallDataSurvivesTheCheckerWriteOfAdjustNow()
+        {
+            Assert.True(_info.SaveInstallDate());
+            var saved = _info.GetInstallData();
+
+            _info.AdjustNow();
+
+            Assert.NotNull(saved);
+            Assert.Equal(saved, _info.GetInstallData());
+        }
+
+        [Fact]
         public void AdjustNowNeverGoesBackBeforeTheLastSeenTime()
         {
             var checkerPath = InstallPath(false) + @"\Checker";

@@ -56,6 +56,19 @@ namespace CommonUtilities.Tests
         }
 
         [Fact]
+        public void StoredValuesKeepTheirTypesAfterLaterWrites()
+        {
+            using (new SettingsFileBackup())
+            {
+                var blob = string.Join(Sep, "Software", "TestVendor", "Blob");
+                RegistryHelper.Instance.EnsureWrite(RegistryRoot.CurrentUser, blob, new byte[] { 1, 2, 3 });
+                RegistryHelper.Instance.EnsureWrite(RegistryRoot.CurrentUser, string.Join(Sep, "Software", "TestVendor", "Name"), "a");
+
+                Assert.Equal(new byte[] { 1, 2, 3 }, RegistryHelper.Instance.Get(RegistryRoot.CurrentUser, blob));
+            }
+        }
+
+        [Fact]
         public void AnUnreadableFileReadsAsEmptyAndIsReplacedOnWrite()
         {
             using (new SettingsFileBackup())
