@@ -136,10 +136,19 @@ namespace CommonUtilities
             }
             else
             {
-                // Fire-and-forget: the callback ignores the response and the caller receives null,
-                // so callers must not read from the result.
+                // Fire-and-forget: the callback ends and closes the response, so its connection is
+                // freed, and ignores any failure; the caller receives null, so callers must not read
+                // from the result.
                 request.BeginGetResponse((r) =>
                 {
+                    try
+                    {
+                        request.EndGetResponse(r).Close();
+                    }
+                    catch (WebException ex)
+                    {
+                        ex.Response?.Close();
+                    }
                 }, request);
                 //请求发送出去之后就可以了
                 return null;

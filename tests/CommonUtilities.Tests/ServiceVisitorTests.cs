@@ -5,6 +5,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Xunit;
 
@@ -160,6 +161,19 @@ namespace CommonUtilities.Tests
             {
                 listener.Stop();
             }
+        }
+
+        [Fact]
+        public void FireAndForget_FreesTheConnectionForLaterCalls()
+        {
+            var visitor = ServiceVisitor.CreateServiceVisitor(_url);
+            Assert.Null(visitor.CallMethodToGetResultStream("A", new { Name = "Ed" }, null, false));
+            Assert.Null(visitor.CallMethodToGetResultStream("Fail", new { }, null, false));
+
+            var call = Task.Run(() => visitor.CallMethod("C", new { Name = "Ed" }));
+
+            Assert.True(call.Wait(TimeSpan.FromSeconds(30)));
+            Assert.Equal("C", call.Result["Method"]);
         }
 
         [Fact]
