@@ -74,9 +74,8 @@ namespace CommonUtilities
 
         public override int GetHashCode()
         {
-            // Hashes the list reference, not its contents, so two equal instances can hash
-            // differently.
-            return this.VisitMode.GetHashCode() ^ this.AllowVisitedRoles.GetHashCode();
+            // XOR of the roles' hashes ignores their order, as Equals does.
+            return this.AllowVisitedRoles.Aggregate(this.VisitMode.GetHashCode(), (hash, role) => hash ^ (role?.GetHashCode() ?? 0));
         }
     }
 }

@@ -32,6 +32,17 @@ namespace CommonUtilities.Tests
         }
 
         [Fact]
+        public void AuthorizeInfo_EqualInstancesHashAlike()
+        {
+            var info = new AuthorizeInfo { VisitMode = VisitMode.Custom };
+            info.AllowVisitedRoles.AddRange(new[] { "Sales", "Admin" });
+            var reordered = new AuthorizeInfo { VisitMode = VisitMode.Custom };
+            reordered.AllowVisitedRoles.AddRange(new[] { "Admin", "Sales" });
+
+            Assert.Contains(reordered, new HashSet<AuthorizeInfo> { info });
+        }
+
+        [Fact]
         public void AutoGenreatedIDSetting_CloneCopiesComponentsAndCloneableContent()
         {
             var cloneable = new ArrayList { 1 };
