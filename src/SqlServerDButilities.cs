@@ -71,35 +71,24 @@ namespace CommonUtilities
         /// </summary>
         public string GetRealDefaultValueStr(string input)
         {
-            // Strips every leading and trailing '(' , ')' and quote character, whether or not they
-            // pair up. For example "(('abc'))" gives abc and "((0))" gives 0.
+            // Strips the outer parentheses that pair up, then at most one pair of quotes around
+            // what is left. For example "(('abc'))" gives abc, "((0))" gives 0 and "(getdate())"
+            // gives getdate().
             string trimStr = input.Trim();
-
-            int left = 0;
-            for (; left < trimStr.Length; left++)
+            while (trimStr.Length > 1 && trimStr[0] == '(' && trimStr[trimStr.Length - 1] == ')')
             {
-                if (trimStr[left] != '(' && trimStr[left] != '\'')
-                {
-                    break;
-                }
+                trimStr = trimStr.Substring(1, trimStr.Length - 2);
+            }
+            if (trimStr.Length > 1 && trimStr[0] == '\'' && trimStr[trimStr.Length - 1] == '\'')
+            {
+                trimStr = trimStr.Substring(1, trimStr.Length - 2);
             }
 
-            int right = trimStr.Length - 1;
-            for (; right >=0; right--)
+            // An empty result means the input was blank or only wrappers, for example "('')".
+            // The result is then null, so callers must handle null. A null input throws.
+            if (trimStr.Length > 0)
             {
-                if (trimStr[right] != ')' && trimStr[right] != '\'')
-                {
-                    break;
-                }
-            }
-
-            // Zero or negative width means the input was blank or made only of wrapper characters,
-            // for example "('')". The result is then null, so callers must handle null. A null
-            // input throws.
-            int width = right - left + 1;
-            if (width > 0)
-            {
-                return trimStr.Substring(left, width);
+                return trimStr;
             }
             return null;
         }

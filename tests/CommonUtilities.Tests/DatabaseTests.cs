@@ -124,6 +124,17 @@ namespace CommonUtilities.Tests
         }
 
         [Fact]
+        public void GetRealDefaultValueStr_KeepsParenthesesAndQuotesThatAreNotOuterPairs()
+        {
+            var sqlServer = SqlServerDButilities.Instance;
+
+            Assert.Equal("getdate()", sqlServer.GetRealDefaultValueStr("(getdate())"));
+            Assert.Equal("newid()", sqlServer.GetRealDefaultValueStr("(newid())"));
+            Assert.Equal("(none)", sqlServer.GetRealDefaultValueStr("('(none)')"));
+            Assert.Throws<NullReferenceException>(() => sqlServer.GetRealDefaultValueStr(null));
+        }
+
+        [Fact]
         public void ColumnKinds_AreRecognisedByTheirLists()
         {
             Assert.True(DBNameManager.IsForguncyColumn(DBNameManager.AssignTo));
