@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using Forguncy.Common;
 using Xunit;
 
@@ -57,12 +58,17 @@ namespace CommonUtilities.Tests
         }
 
         [Fact]
-        public void IsInValidImportOrgStr_RejectsBadCharactersAndBrokenPaths()
+        public async Task IsInValidImportOrgStr_RejectsBadCharactersAndBrokenPaths()
         {
             Assert.False(NameManager.IsInValidImportOrgStr("Sales/East;HR<Manager>#1"));
             Assert.True(NameManager.IsInValidImportOrgStr("Sales&Co"));
             Assert.True(NameManager.IsInValidImportOrgStr("Sales//East"));
             Assert.True(NameManager.IsInValidImportOrgStr(""));
+
+            var longName = new string('a', 30);
+            var check = Task.Run(() => NameManager.IsInValidImportOrgStr(longName + "/") && NameManager.IsInValidImportOrgStr(longName + "<b") && !new OrgNameAbility().IsNameValid(longName + "/"));
+            Assert.Same(check, await Task.WhenAny(check, Task.Delay(10000)));
+            Assert.True(await check);
         }
 
         [Fact]

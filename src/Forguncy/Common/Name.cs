@@ -176,7 +176,7 @@ namespace Forguncy.Common
         /// </summary>
         public override bool IsNameValid(string name) => !InvalidOrgCharRegex.IsMatch(name) && ValidOrgRegex.IsMatch(name);
 
-        public static Regex ValidOrgRegex { get;} = new Regex(@"^([^/\\:*?""<>#|%&+=';,!]+(\/[^/\\:*?""<>#|%&+=',;!]+)*)+(<[^/\\:*?""<>#|%&+=';!]+>)?(#\w*)?(;([^/\\:*?""<>#|%&+=',;!]+(\/[^/\\:*?""<>#|%&+=',;!]+)*)(<[^/\\:*?""<>#|%&+=',;!]+>)?(#\w*)?)*$", RegexOptions.Compiled);
+        public static Regex ValidOrgRegex { get;} = new Regex(@"^([^/\\:*?""<>#|%&+=';,!]+(\/[^/\\:*?""<>#|%&+=',;!]+)*)(<[^/\\:*?""<>#|%&+=';!]+>)?(#\w*)?(;([^/\\:*?""<>#|%&+=',;!]+(\/[^/\\:*?""<>#|%&+=',;!]+)*)(<[^/\\:*?""<>#|%&+=',;!]+>)?(#\w*)?)*$", RegexOptions.Compiled);
         public static Regex InvalidOrgCharRegex { get;} = new Regex(@"[\\:*?""|%&+=',!]", RegexOptions.Compiled);
     }
 

@@ -20,7 +20,7 @@ namespace Forguncy.Common
         private static Regex _invalidCharRegex = new Regex(@"[\[\]\\/:*?""<>#|%&+=',;!０-９]", RegexOptions.Compiled);
         private static Regex _invalidUserServiceFieldRegex = new Regex(@"[\\/:*?""<>#|%&+=',;!]", RegexOptions.Compiled);
         private static Regex _invalidOrgCharRegex = new Regex(@"[\\:*?""|%&+=',!]", RegexOptions.Compiled);
-        private static Regex _validOrgRegex = new Regex(@"^([^/\\:*?""<>#|%&+=';,!]+(\/[^/\\:*?""<>#|%&+=',;!]+)*)+(<[^/\\:*?""<>#|%&+=';!]+>)?(#\w*)?(;([^/\\:*?""<>#|%&+=',;!]+(\/[^/\\:*?""<>#|%&+=',;!]+)*)(<[^/\\:*?""<>#|%&+=',;!]+>)?(#\w*)?)*$", RegexOptions.Compiled);
+        private static Regex _validOrgRegex = new Regex(@"^([^/\\:*?""<>#|%&+=';,!]+(\/[^/\\:*?""<>#|%&+=',;!]+)*)(<[^/\\:*?""<>#|%&+=';!]+>)?(#\w*)?(;([^/\\:*?""<>#|%&+=',;!]+(\/[^/\\:*?""<>#|%&+=',;!]+)*)(<[^/\\:*?""<>#|%&+=',;!]+>)?(#\w*)?)*$", RegexOptions.Compiled);
         /// <summary>
         /// 根据名字生成符合规范的名字
         /// </summary>
