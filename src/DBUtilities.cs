@@ -88,7 +88,7 @@ namespace CommonUtilities
             {
                 if (!table.Columns[i].AutoIncrement && !table.Columns[i].ReadOnly)
                 {
-                    dictionary.Add(table.Columns[i].ColumnName, row[table.Columns[i]]);
+                    dictionary.Add(table.Columns[i].ColumnName, row[i]);
                 }
             }
 

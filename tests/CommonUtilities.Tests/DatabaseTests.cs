@@ -110,6 +110,10 @@ namespace CommonUtilities.Tests
             Assert.Equal(new[] { "Name", "Qty" }, values.Keys);
             Assert.Equal("pen", values["Name"]);
             Assert.Equal(3, values["Qty"]);
+
+            var copy = table.Clone();
+            var copiedRow = copy.Rows.Add(null, 6, "ink", 4);
+            Assert.Equal(new object[] { "ink", 4 }, DBUtilities.CreateInstance(DataBaseType.Sqlite).GetRowValue(copiedRow, table).Values);
         }
 
         [Fact]
