@@ -165,10 +165,9 @@ namespace CommonUtilities.Configuration
                             break;
 
                         case "SyncWindowsUsersToDbIntervalOfHours":
-                            // Parsed with the current culture but written with the invariant one,
-                            // so under a comma-decimal culture "1.5" may read as 15 or fall back
-                            // to 24.
-                            SyncWindowsUsersToDbIntervalOfHours = double.TryParse(reader.Value, out var interval) ? interval : 24;
+                            // Parsed with the invariant culture it is written with; unparsable text
+                            // falls back to 24.
+                            SyncWindowsUsersToDbIntervalOfHours = double.TryParse(reader.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var interval) ? interval : 24;
                             break;
                         case "SyncWindowsDomainUsersStartTime":
                             // Unparsable text resets the time to midnight rather than keeping the

@@ -170,6 +170,17 @@ namespace CommonUtilities.Tests
         }
 
         [Fact]
+        public void FractionalSyncIntervalIsReadTheSameUnderACommaDecimalCulture()
+        {
+            Directory.CreateDirectory(ServerFolder);
+            File.WriteAllText(Path.Combine(ServerFolder, "GlobalConfig.xml"),
+                "<GlobalConfiguration><UserService><SyncWindowsUsersToDbIntervalOfHours>1.5</SyncWindowsUsersToDbIntervalOfHours></UserService></GlobalConfiguration>");
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+
+            Assert.Equal(1.5, GlobalConfigurationManager.Config.UserService.SyncWindowsUsersToDbIntervalOfHours);
+        }
+
+        [Fact]
         public void LoadBalancingConfigIsSavedAndReadBack()
         {
             var config = LoadBalancingConfigurationManager.LoadBalancingConfig;
