@@ -33,8 +33,8 @@ namespace CommonUtilities
                 throw new IOException(string.Format("Cannot found specified assembly \"{0}\"", filePath));
             }
 
-            // The search list is rebuilt on each top-level call. Nested calls from TryLoadAssembly
-            // overwrite it, so the dependency's own folder moves to the front for the rest of the
+            // The search list is rebuilt on each call. TryLoadAssembly puts the caller's list back
+            // after each nested call, so the plug-in's own folder stays first for the rest of the
             // scan.
             this._referenceSearchPathActure = new List<string>();
             if (ReferenceSearchPath != null)
@@ -84,7 +84,8 @@ namespace CommonUtilities
         /// </summary>
         private bool TryLoadAssembly(AssemblyName referenceAssemblyName)
         {
-            foreach (var path in this._referenceSearchPathActure)
+            var searchPath = this._referenceSearchPathActure;
+            foreach (var path in searchPath)
             {
                 var appPath = Path.Combine(path, referenceAssemblyName.Name + ".dll");
                 try
@@ -95,6 +96,10 @@ namespace CommonUtilities
                 catch
                 {
                     //ignore Exception
+                }
+                finally
+                {
+                    this._referenceSearchPathActure = searchPath;
                 }
             }
             return false;

@@ -84,6 +84,16 @@ namespace CommonUtilities.Tests
         }
 
         [Fact]
+        public void AssemblyLoader_AfterAReferenceFromTheSearchPath_StillLooksBesideThePlugin()
+        {
+            var loader = new AssemblyLoader { ReferenceSearchPath = new[] { Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "pair-search") } };
+
+            var plugin = loader.LoadAssembly(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "pair", "PluginPair.dll"));
+
+            Assert.Equal("searched,beside", plugin.GetType("PluginPair.Pair").GetMethod("Names").Invoke(null, null));
+        }
+
+        [Fact]
         public void GetApiList_MissingFolder_ListsNothing()
         {
             var list = CustomApiListHelper.GetApiList(new List<string> { Path.Combine(_plugins, "missing") });

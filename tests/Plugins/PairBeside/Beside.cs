@@ -1,0 +1,10 @@
+namespace PairBeside
+{
+    public static class Beside
+    {
+        public static string Name()
+        {
+            return "beside";
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace PairSearched
+{
+    public static class Searched
+    {
+        public static string Name()
+        {
+            return "searched";
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace PluginPair
+{
+    public static class Pair
+    {
+        public static string Names()
+        {
+            return PairSearched.Searched.Name() + "," + PairBeside.Beside.Name();
+        }
+    }
+}
