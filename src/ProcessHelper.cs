@@ -175,7 +175,15 @@ namespace CommonUtilities
                 using (NamedPipeServerStream pipe = new NamedPipeServerStream(key))
                 {
                     Process p = Process.Start(startInfo);
-                    pipe.WaitForConnection();
+                    // A server that exits without connecting is not waited for.
+                    var connection = pipe.WaitForConnectionAsync();
+                    while (!connection.Wait(100))
+                    {
+                        if (p.HasExited && !connection.Wait(1000))
+                        {
+                            throw new InvalidOperationException($"Process {exeName} exited with code {p.ExitCode} before it connected.");
+                        }
+                    }
                     TraceHelper.Write($"{DateTime.Now} Process {exeName} is started.");
                     return p;
                 }

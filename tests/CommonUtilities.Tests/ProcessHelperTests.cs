@@ -26,6 +26,17 @@ namespace CommonUtilities.Tests
         }
 
         [Fact]
+        public async Task StartServer_ServerThatExitsWithoutConnecting_GivesNull()
+        {
+            var dll = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "Missing.dll");
+
+            var start = Task.Run(() => ProcessHelper.StartServer(dll, "http://localhost:5000", "/srv/app"));
+
+            Assert.Same(start, await Task.WhenAny(start, Task.Delay(60000)));
+            Assert.Null(await start);
+        }
+
+        [Fact]
         public void GetProcessStartInfo_OnUnixRunsTheDllWithDotnet()
         {
             var info = ProcessHelper.GetProcessStartInfo("/opt/server/Server.exe", "\"a b\" c", true);
