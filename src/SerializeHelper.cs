@@ -15,8 +15,8 @@ namespace CommonUtilities
     // This is a class for provide method to serialize and deserialize one object.
     public class SerializeHelper
     {
-        private static readonly Dictionary<string, Type> _typeCache = new Dictionary<string, Type>();
-        private static readonly Dictionary<string, Assembly> _assemblyCache = new Dictionary<string, Assembly>();
+        private static readonly ConcurrentDictionary<string, Type> _typeCache = new ConcurrentDictionary<string, Type>();
+        private static readonly ConcurrentDictionary<string, Assembly> _assemblyCache = new ConcurrentDictionary<string, Assembly>();
 
         private static readonly object _lockObj = new object();
         private static readonly object _lockObj2 = new object();
@@ -318,7 +318,7 @@ namespace CommonUtilities
                         else if (typeof(IKeyValueList).IsAssignableFrom(prop.PropertyType))
                         {
                             IKeyValueList list = prop.GetValue(obj) as IKeyValueList;
-                            list.Clear();
+                            list?.Clear();
 
                             if (r.IsEmptyElement)
                             {
@@ -330,7 +330,7 @@ namespace CommonUtilities
                         else if (typeof(IDictionary).IsAssignableFrom(prop.PropertyType))
                         {
                             IDictionary dict = prop.GetValue(obj) as IDictionary;
-                            dict.Clear();
+                            dict?.Clear();
                             if (r.IsEmptyElement)
                             {
                                 continue;
@@ -460,6 +460,13 @@ namespace CommonUtilities
 
                             list.Add(o);
                         }
+                        else if (!isEmpty && r.NodeType == XmlNodeType.Element)
+                        {
+                            // An item with no type information holds a null, written as an empty
+                            // Value element.
+                            list.Add(null);
+                            MoveToEndElement(r);
+                        }
                         break;
 
                     case XmlNodeType.EndElement:
@@ -501,6 +508,11 @@ namespace CommonUtilities
                         {
                             Deserialize(r, o, name);
                         }
+                        else if (!isEmpty && o == null)
+                        {
+                            // A null value is an item holding an empty Value element.
+                            MoveToEndElement(r);
+                        }
                         list.Add(key, o);
                         break;
                     case XmlNodeType.EndElement:
@@ -531,6 +543,18 @@ namespace CommonUtilities
             return nodeReader;
         }
 
+        /// <summary>
+        /// Moves from an item's start tag to its end tag, past whatever the item holds.
+        /// </summary>
+        private static void MoveToEndElement(XmlReader r)
+        {
+            r.MoveToElement();
+            int depth = r.Depth;
+            while (r.Read() && r.Depth > depth)
+            {
+            }
+        }
+
         private static XmlReader ExtractSubTreeNode(XmlReader reader)
         {
             reader.MoveToElement();
@@ -545,7 +569,9 @@ namespace CommonUtilities
 
             if (r.MoveToAttribute("type"))
             {
-                Type type = Type.GetType(r.Value);
+                // The name carries no assembly, so types outside this library and mscorlib are
+                // looked up in the loaded assemblies.
+                Type type = Type.GetType(r.Value) ?? AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(r.Value)).FirstOrDefault(t => t != null);
 
                 if (type.Equals(typeof(string)))
                 {
@@ -632,7 +658,7 @@ namespace CommonUtilities
                     if (!_assemblyCache.TryGetValue(assemblyName, out assembly))
                     {
                         assembly = Assembly.Load(assemblyName);
-                        _assemblyCache.Add(assemblyName, assembly);
+                        _assemblyCache[assemblyName] = assembly;
                     }
                 }
             }
@@ -656,7 +682,7 @@ namespace CommonUtilities
                             }
                         }
 
-                        _typeCache.Add(key, realType);
+                        _typeCache[key] = realType;
                     }
                 }
             }

@@ -73,6 +73,19 @@ namespace CommonUtilities.Tests
         public XmlKeyValueList Pairs { get; set; } = new XmlKeyValueList();
         public XmlChild Nested { get; set; }
         public XmlChild Special { get; set; }
+        public object Kind { get; set; }
+    }
+
+    public enum XmlKind
+    {
+        First,
+        Second
+    }
+
+    public class XmlNullCollections
+    {
+        public Dictionary<string, int> Map { get; set; }
+        public XmlKeyValueList Pairs { get; set; }
     }
 
     public class SerializationTests : IDisposable
@@ -218,12 +231,14 @@ namespace CommonUtilities.Tests
                 Day = DayOfWeek.Friday,
                 Tags = new[] { "x", "y" },
                 Nested = new XmlChild { Name = "n", Size = 2 },
-                Special = new XmlSpecialChild { Name = "s", Flag = true }
+                Special = new XmlSpecialChild { Name = "s", Flag = true },
+                Kind = XmlKind.Second
             };
             model.Children.Add(new XmlChild { Name = "c1", Size = 1 });
             model.Children.Add(new XmlSpecialChild { Name = "c2", Flag = true });
             model.Map["k"] = 7;
             model.Pairs.Add("p", new XmlChild { Name = "pv" });
+            model.Pairs.Add("n", null);
             model.Pairs.Add("q", 5);
 
             var xml = ToXml(model);
@@ -239,11 +254,22 @@ namespace CommonUtilities.Tests
             Assert.Equal(new[] { "c1", "c2" }, back.Children.Select(c => c.Name));
             Assert.True(Assert.IsType<XmlSpecialChild>(back.Children[1]).Flag);
             Assert.Equal(7, back.Map["k"]);
-            Assert.Equal(new[] { "p", "q" }, back.Pairs.Keys);
+            Assert.Equal(new[] { "p", "n", "q" }, back.Pairs.Keys);
             Assert.Equal("pv", Assert.IsType<XmlChild>(back.Pairs["p"]).Name);
+            Assert.Null(back.Pairs["n"]);
             Assert.Equal(5, back.Pairs["q"]);
             Assert.Equal(2, back.Nested.Size);
             Assert.True(Assert.IsType<XmlSpecialChild>(back.Special).Flag);
+            Assert.Equal(XmlKind.Second, back.Kind);
+        }
+
+        [Fact]
+        public void SerializeAndDeserializeObjectInstance_KeepNullCollectionsNull()
+        {
+            var back = Assert.IsType<XmlNullCollections>(FromXml(ToXml(new XmlNullCollections())));
+
+            Assert.Null(back.Map);
+            Assert.Null(back.Pairs);
         }
 
         [Fact]
