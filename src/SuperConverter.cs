@@ -148,7 +148,7 @@ namespace CommonUtilities
 
             if (value is TimeSpan && targetType == typeof(Double))
             {
-                return new DateTime(((TimeSpan)value).Ticks).ToOADate();
+                return ((TimeSpan)value).TotalDays;
             }
             else if (value is DateTime && targetType == typeof(TimeSpan))
             {

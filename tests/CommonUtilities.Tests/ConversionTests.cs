@@ -58,6 +58,8 @@ namespace CommonUtilities.Tests
             Assert.Equal(TimeSpan.FromHours(6), SuperConverter.Convert(43831.25, typeof(TimeSpan)));
             Assert.Equal(43831.5, SuperConverter.Convert(noon, typeof(double)));
             Assert.Equal(TimeSpan.FromHours(12), SuperConverter.Convert(noon, typeof(TimeSpan)));
+            Assert.Equal(0.25, SuperConverter.Convert(TimeSpan.FromHours(6), typeof(double)));
+            Assert.Equal(1.5, SuperConverter.Convert(TimeSpan.FromHours(36), typeof(double)));
             Assert.Equal(typeof(int), SuperConverter.Convert("System.Int32", typeof(Type)));
             Assert.Equal(5L, SuperConverter.Convert(5, typeof(long)));
         }
