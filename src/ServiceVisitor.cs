@@ -67,7 +67,7 @@ namespace CommonUtilities
 
         public byte[] CallMethodToGetResultByteArray(string methodName, object parameters)
         {
-            var stream = CallMethodToGetResultStream(methodName, parameters);
+            using (var stream = CallMethodToGetResultStream(methodName, parameters))
             using (var ms = new MemoryStream())
             {
                 stream.CopyTo(ms);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -79,7 +80,7 @@ namespace CommonUtilities.Tests
         }
 
         [Fact]
-        public void ResultStringAndBytes_SendAStringParameterAsIs()
+        public async Task ResultStringAndBytes_SendAStringParameterAsIs()
         {
             var visitor = ServiceVisitor.CreateServiceVisitor(_url + "/");
 
@@ -88,6 +89,10 @@ namespace CommonUtilities.Tests
             var reply = JsonConvert.DeserializeObject<Reply>(Encoding.UTF8.GetString(bytes));
             Assert.Equal("Bytes", reply.Method);
             Assert.Equal("Cy", reply.Name);
+
+            var repeated = Task.Run(() => Enumerable.Range(0, 4).Select(i => visitor.CallMethodToGetResultByteArray("Bytes", "[" + i + "]").Length).ToList());
+            Assert.Same(repeated, await Task.WhenAny(repeated, Task.Delay(30000)));
+            Assert.Equal(new[] { 3, 3, 3, 3 }, await repeated);
         }
 
         [Fact]
