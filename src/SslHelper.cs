@@ -86,6 +86,10 @@ namespace CommonUtilities
             }
             // A new app id is generated on every registration, since netsh requires one. netsh
             // fails if the port is already bound, so unregister it first.
+            if (GetCertificateThumbprintOfPort(port) != null)
+            {
+                UnregisterPort(port);
+            }
             var guid = Guid.NewGuid();
             RunNetshCommand($@"http add sslcert ipport=0.0.0.0:{port} certhash={certThumbprint} appid={{{guid}}}");
         }
@@ -102,7 +106,8 @@ namespace CommonUtilities
             // The thumbprint is expected on the line right after the one naming the endpoint, in
             // the form "Certificate Hash : <hex>". Anything other than 40 characters, the length
             // of a SHA-1 hex thumbprint, is treated as unbound.
-            var outputs = RunNetshCommand($@"http show sslcert {ipEndPoint}").Split('\n');
+            // netsh exits nonzero for a port with no binding; its output then names no endpoint.
+            var outputs = RunNetshCommand($@"http show sslcert {ipEndPoint}", true).Split('\n');
             var portLine = outputs.FirstOrDefault(v => v.Contains(ipEndPoint));
             int lineIndex = Array.IndexOf(outputs, portLine);
 
@@ -121,13 +126,13 @@ namespace CommonUtilities
             return thumbprint;
         }
 
-        private static string RunNetshCommand(string arguments)
+        private static string RunNetshCommand(string arguments, bool allowNonzeroExit = false)
         {
             var sb = new System.Text.StringBuilder();
             var process = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("netsh", arguments) { RedirectStandardOutput = true, UseShellExecute = false, CreateNoWindow = true });
             // All output is read before waiting for exit, so a full output buffer cannot block the
-            // child process. A nonzero exit code or a run longer than 3 seconds throws, with the
-            // output as the message.
+            // child process. A nonzero exit code, unless allowed, or a run longer than 3 seconds
+            // throws, with the output as the message.
             while (!process.StandardOutput.EndOfStream)
             {
                 var line = process.StandardOutput.ReadLine();
@@ -135,7 +140,7 @@ namespace CommonUtilities
                 TraceHelper.Write("HttpsCertificate - netsh: " + line);
             }
 
-            if (!process.WaitForExit(3000) || process.ExitCode != 0)
+            if (!process.WaitForExit(3000) || (process.ExitCode != 0 && !allowNonzeroExit))
             {
                 throw new InvalidOperationException(sb.ToString());
             }
