@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Serialization;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 
 namespace CommonUtilities
@@ -21,7 +22,7 @@ namespace CommonUtilities
             }
         }
 
-        Dictionary<string, Type> _cache = new Dictionary<string, Type>();
+        ConcurrentDictionary<string, Type> _cache = new ConcurrentDictionary<string, Type>();
 
         OpenSaveDataTypeBinder()
         {
@@ -105,7 +106,7 @@ namespace CommonUtilities
                 {
                     t = Type.GetType(typeName.Replace(", Forguncy", ", ServerDesignerCommon"), false);
                 }
-                if (t != null && !typeof(TBaseType).IsAssignableFrom(t))
+                if (t == null || !typeof(TBaseType).IsAssignableFrom(t))
                 {
                     throw new JsonSerializationException($"Type '{typeName}' is not compatible with '{typeof(TBaseType)}'.");
                 }
