@@ -149,7 +149,7 @@ namespace CommonUtilities
                 return str;
             }
 
-            if (str.Contains("©"))
+            if (str.Contains("©") && ProductInfoConfig.CopyrightStr != null)
             {
                 return ProductInfoConfig.CopyrightStr;
             }

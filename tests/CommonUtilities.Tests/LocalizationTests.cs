@@ -97,6 +97,9 @@ namespace CommonUtilities.Tests
                     Assert.Equal("(c) Acme", ResourceChecker.ReplaceOEM("© 2020 velrivia"));
                     Assert.Equal("https://help.test/", URLResources.Document);
                     Assert.Equal("Custom", Resources.AuthorityManagerWindow_Custom);
+
+                    StartupState.SetProductInfo(new ProductInfoConfig { CompanyName = "Acme Corp", ProductName = "Acme Builder" });
+                    Assert.Equal("© 2020 Acme Corp", ResourceChecker.ReplaceOEM("© 2020 velrivia"));
                 }
                 finally
                 {
