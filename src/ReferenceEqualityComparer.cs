@@ -1,11 +1,13 @@
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 
 namespace CommonUtilities
 {
     internal class ReferenceEqualityComparer : EqualityComparer<object>
     {
         /// <summary>
-        /// The object == operator compares references. Two nulls are equal, and null hashes to 0.
+        /// The object == operator compares references, and the hash is the reference's own, whatever
+        /// the type overrides. Two nulls are equal, and null hashes to 0.
         /// </summary>
         public override bool Equals(object x, object y)
         {
@@ -19,7 +21,7 @@ namespace CommonUtilities
                 return 0;
             }
 
-            return obj.GetHashCode();
+            return RuntimeHelpers.GetHashCode(obj);
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Serialization;
@@ -172,7 +173,7 @@ namespace CommonUtilities.Configuration
             {
                 AppRootPath = this.AppRootPath,
                 AutoDisconnectTimeout = this.AutoDisconnectTimeout,
-                Apps = this.Apps,
+                Apps = this.Apps?.ToList(),
                 DefaultApp = this.DefaultApp,
                 CookieKey = this.CookieKey,
                 CookieSecurityKey = this.CookieSecurityKey,
