@@ -438,7 +438,10 @@ namespace CommonUtilities
                         catch (Exception e)
                         {
                             TraceHelper.TraceException(e, null, nameof(DeserializeList));
-                            MissedAssemblyErrors.Add(e.Message);
+                            lock (MissedAssemblyErrors)
+                            {
+                                MissedAssemblyErrors.Add(e.Message);
+                            }
                             if (!isEmpty)
                             {
                                 ignoreItemByMissedAssembly = name;
