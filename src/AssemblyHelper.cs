@@ -13,13 +13,11 @@ namespace CommonUtilities
         {
             try
             {
-                var types = assembly.GetTypes();
-                return types;
+                return assembly.GetTypes();
             }
             catch (ReflectionTypeLoadException ex)
             {
-                var types = ex.Types;
-                return types;
+                return ex.Types;
             }
         }
     }

@@ -107,8 +107,7 @@ namespace CommonUtilities
             {
                 hostName = httpStr + hostName;
             }
-            string result = hostName + port + appName;
-            return result;
+            return hostName + port + appName;
         }
 
         public string GetLocalServerUrl(string appName, int portNumber, bool https = false, bool useLocalhostKeyword = false)
@@ -258,7 +257,6 @@ namespace CommonUtilities
         public bool PortCanBeUse(int websitePort)
         {
             System.Net.HttpListener httpListener = new System.Net.HttpListener();
-            var portCanBeUse = true;
             try
             {
                 httpListener.Prefixes.Add(string.Format("http://localhost:{0}/", websitePort));
@@ -266,7 +264,6 @@ namespace CommonUtilities
             }
             catch
             {
-                portCanBeUse = false;
                 return false;
             }
             finally

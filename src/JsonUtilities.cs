@@ -75,8 +75,7 @@ namespace CommonUtilities
             {
                 settings.Converters = settings.Converters.Union(converters).ToArray();
             }
-            Formatting formatting = new Formatting();
-            return JsonConvert.SerializeObject(obj, formatting, settings);
+            return JsonConvert.SerializeObject(obj, Formatting.None, settings);
         }
 
         public static string GetJsonString(object obj, bool useUTCDateJsonConverter, JsonConverter[] converters)
@@ -122,7 +121,7 @@ namespace CommonUtilities
             using (JsonWriter jsonWriter = new JsonTextWriter(fileStream))
             {
                 JsonSerializer serializer = JsonSerializer.CreateDefault(settings);
-                serializer.Serialize(fileStream, obj);
+                serializer.Serialize(jsonWriter, obj);
             }
         }
 

@@ -130,9 +130,7 @@ namespace CommonUtilities
                 // CheckResponse only sees statuses that did not throw.
                 var response = request.GetResponse() as HttpWebResponse;
                 CheckResponse(response);
-                var resultStream = response.GetResponseStream();
-
-                return resultStream;
+                return response.GetResponseStream();
             }
             else
             {
@@ -158,15 +156,13 @@ namespace CommonUtilities
         public Dictionary<string, object> CallMethod(string methodName, object parameters)
         {
             var resultString = CallMethodToGetResultString(methodName, parameters);
-            var result = JsonConvert.DeserializeObject<Dictionary<string, object>>(resultString);
-            return result;
+            return JsonConvert.DeserializeObject<Dictionary<string, object>>(resultString);
         }
 
         public T CallMethod<T>(string methodName, object parameters)
         {
             var resultString = CallMethodToGetResultString(methodName, parameters);
-            var result = JsonConvert.DeserializeObject<T>(resultString);
-            return result;
+            return JsonConvert.DeserializeObject<T>(resultString);
         }
 
         /// <summary>
@@ -182,8 +178,7 @@ namespace CommonUtilities
                 stream.Write(byteArray, 0, byteArray.Length);
             }
             var response = request.GetResponse() as HttpWebResponse;
-            var resultStream = response.GetResponseStream();
-            return resultStream;
+            return response.GetResponseStream();
         }
 
         public void CheckResponse(HttpWebResponse response)

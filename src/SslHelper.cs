@@ -40,8 +40,7 @@ namespace CommonUtilities
                 var e = store.Certificates.GetEnumerator();
                 while (e.MoveNext())
                 {
-                    var cert = e.Current;
-                    certificates.Add(cert);
+                    certificates.Add(e.Current);
                 }
 
                 store.Close();

@@ -138,11 +138,11 @@ namespace CommonUtilities
             {
                 // TimeSpan is tried first, and a plain integer string such as "5" parses as five
                 // days, so it counts as a time.
-                if (TimeSpan.TryParse(value as string, out TimeSpan ts))
+                if (TimeSpan.TryParse(value as string, out _))
                 {
                     return true;
                 }
-                else if (DateTime.TryParse(value as string, out DateTime dt))
+                else if (DateTime.TryParse(value as string, out _))
                 {
                     return true;
                 }

@@ -29,8 +29,7 @@ namespace CommonUtilities
         {
             if (dVersion == null)
             {
-                var version = GetCurrentExecuteAssmblyVersion(fileName);
-                return version;
+                return GetCurrentExecuteAssmblyVersion(fileName);
             }
 
             return dVersion;
@@ -40,8 +39,7 @@ namespace CommonUtilities
         {
             if (sVersion == null)
             {
-                var version = GetCurrentExecuteAssmblyVersion(fileName);
-                return version;
+                return GetCurrentExecuteAssmblyVersion(fileName);
             }
 
             return sVersion;
@@ -52,8 +50,7 @@ namespace CommonUtilities
             var info = FileVersionInfo.GetVersionInfo(fileName);
             // FileVersion is null when the file has no version resource, and then this Version
             // constructor throws; a malformed string throws a format error.
-            var version = new Version(info.FileVersion);
-            return version;
+            return new Version(info.FileVersion);
         }
     }
 }

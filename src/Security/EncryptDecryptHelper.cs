@@ -29,8 +29,7 @@ namespace CommonUtilities.Security
                 engine.Init(true, keyParameter);
             }
             var bytes = engine.ProcessBlock(data, 0, data.Length);
-            var base64String = System.Convert.ToBase64String(bytes);
-            return base64String;
+            return System.Convert.ToBase64String(bytes);
         }
 
         /// <summary>
@@ -38,7 +37,7 @@ namespace CommonUtilities.Security
         /// </summary>
         public static string Decrypt(string base64Input, string privateKey)
         {
-            byte[] result = System.Convert.FromBase64String(base64Input);
+            byte[] cipherBytes = System.Convert.FromBase64String(base64Input);
             var engine = new Pkcs1Encoding(new RsaEngine());
             using (var txtreader = new StringReader(privateKey))
             {
@@ -48,9 +47,8 @@ namespace CommonUtilities.Security
                 engine.Init(false, keyPair.Private);
             }
 
-            var deData = engine.ProcessBlock(result, 0, result.Length);
-            string resultString = Encoding.UTF8.GetString(deData);
-            return resultString;
+            var deData = engine.ProcessBlock(cipherBytes, 0, cipherBytes.Length);
+            return Encoding.UTF8.GetString(deData);
         }
 
 
@@ -68,8 +66,7 @@ namespace CommonUtilities.Security
                 engine.Init(true, keyPair.Private);
             }
             var outBytes = engine.ProcessBlock(contentBytes, 0, contentBytes.Length);
-            var encryptResult = System.Convert.ToBase64String(outBytes);
-            return encryptResult;
+            return System.Convert.ToBase64String(outBytes);
         }
 
         /// <summary>
@@ -77,16 +74,15 @@ namespace CommonUtilities.Security
         /// </summary>
         public static string DecryptPkcs1PublicFromBase64Str(string base64Input, string publicKey)
         {
-            byte[] result = System.Convert.FromBase64String(base64Input);
+            byte[] cipherBytes = System.Convert.FromBase64String(base64Input);
             var engine = new Pkcs1Encoding(new RsaEngine());
             using (var publicKeyReader = new StringReader(publicKey))
             {
                 var keyParameter = (Org.BouncyCastle.Crypto.AsymmetricKeyParameter)new PemReader(publicKeyReader).ReadObject();
                 engine.Init(false, keyParameter);
             }
-            var deData = engine.ProcessBlock(result, 0, result.Length);
-            var decryptResult = Encoding.UTF8.GetString(deData);
-            return decryptResult;
+            var deData = engine.ProcessBlock(cipherBytes, 0, cipherBytes.Length);
+            return Encoding.UTF8.GetString(deData);
         }
     }
 }

@@ -29,9 +29,7 @@ namespace CommonUtilities.Security
             provider.ImportParameters(rsaParameters);
             var bytes = provider.Encrypt(Encoding.UTF8.GetBytes(content), false);
 
-            var base64String = Convert.ToBase64String(bytes);
-
-            return base64String;
+            return Convert.ToBase64String(bytes);
         }
     }
 }
