@@ -58,7 +58,7 @@ namespace CommonUtilities
         /// </summary>
         public static bool IsInternalTable(string tableName)
         {
-            if (tableName.EndsWith("_FGC_WHT"))
+            if (tableName.EndsWith(DBNameManager.WorkflowHistoryTableSuffix))
             {
                 return true;
             }

@@ -34,7 +34,7 @@ namespace CommonUtilities
         public static Dictionary<int, string> ConvertDaysOfMonthToDictionary(IEnumerable<int> daysOfMonth)
         {
             return daysOfMonth.ToDictionary(t => t,
-                                       t => t==0?Resources.TheLastDay:t.ToString());
+                                       t => t == LastDayOfMonth ? Resources.TheLastDay : t.ToString());
         }
 
         public static Dictionary<WeekOfMonth, string> ConvertWeeksOfMonthToDictionary(IEnumerable<WeekOfMonth> weeksOfMonth)
