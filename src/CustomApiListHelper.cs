@@ -96,13 +96,13 @@ namespace CommonUtilities
                         scheduleApis.Add(string.Format(Forguncy.Properties.Resources.CustomApi_ScheduleApi_ErrorInterval, methodInfo.Key));
                         continue;
                     }
-                    string str = info.StartWhen.ToString();
+                    string startWhen = info.StartWhen.ToString();
                     // Starting with the server replaces the start time in the text.
                     if (info.StartWhenServerStart)
                     {
-                        str = Forguncy.Properties.Resources.CustomApi_ScheduleApi_StartWhenServerStart;
+                        startWhen = Forguncy.Properties.Resources.CustomApi_ScheduleApi_StartWhenServerStart;
                     }
-                    scheduleApis.Add(string.Format(Forguncy.Properties.Resources.CustomApi_ScheduleApi_StringFormat, methodInfo.Key, str, info.Interval.ToString()));
+                    scheduleApis.Add(string.Format(Forguncy.Properties.Resources.CustomApi_ScheduleApi_StringFormat, methodInfo.Key, startWhen, info.Interval.ToString()));
                 }
 
             }

@@ -105,9 +105,9 @@ namespace CommonUtilities
             }
 
             //验证
-            RSACryptoServiceProvider rsaCryptoSignServiceProvider2 = new RSACryptoServiceProvider(1024);
-            rsaCryptoSignServiceProvider2.FromXmlString(publicKey);//加载公钥信息
-            return rsaCryptoSignServiceProvider2.VerifyData(Encoding.UTF8.GetBytes(password), "MD5", Convert.FromBase64String(compareString));
+            RSACryptoServiceProvider rsaCryptoSignServiceProvider = new RSACryptoServiceProvider(1024);
+            rsaCryptoSignServiceProvider.FromXmlString(publicKey);//加载公钥信息
+            return rsaCryptoSignServiceProvider.VerifyData(Encoding.UTF8.GetBytes(password), "MD5", Convert.FromBase64String(compareString));
 
         }
 
@@ -125,15 +125,15 @@ namespace CommonUtilities
                 return pToEncrypt;
             }
 
-            using (AesCryptoServiceProvider des = new AesCryptoServiceProvider())
+            using (AesCryptoServiceProvider aes = new AesCryptoServiceProvider())
             {
                 byte[] inputByteArray = Encoding.UTF8.GetBytes(pToEncrypt);
 
                 //建立加密对象的密钥和偏移量，此值重要，不能修改
-                InitKey(sKey, des);
+                InitKey(sKey, aes);
                 using (MemoryStream ms = new MemoryStream())
                 {
-                    using (CryptoStream cs = new CryptoStream(ms, des.CreateEncryptor(), CryptoStreamMode.Write))
+                    using (CryptoStream cs = new CryptoStream(ms, aes.CreateEncryptor(), CryptoStreamMode.Write))
                     {
                         cs.Write(inputByteArray, 0, inputByteArray.Length);
                         cs.FlushFinalBlock();
@@ -146,7 +146,7 @@ namespace CommonUtilities
             }
         }
 
-        private static void InitKey(string sKey, AesCryptoServiceProvider des)
+        private static void InitKey(string sKey, AesCryptoServiceProvider aes)
         {
             var keys = new byte[32];
             var iv = new byte[16];
@@ -156,8 +156,8 @@ namespace CommonUtilities
                 keys[i] = kBytes[i];
                 iv[i] = kBytes[kBytes.Length - i - 1];
             }
-            des.Key = keys;
-            des.IV = iv;
+            aes.Key = keys;
+            aes.IV = iv;
         }
 
         /// <summary>
@@ -176,12 +176,12 @@ namespace CommonUtilities
 
             byte[] inputByteArray = Convert.FromBase64String(pToDecrypt);
 
-            using (AesCryptoServiceProvider des = new AesCryptoServiceProvider())
+            using (AesCryptoServiceProvider aes = new AesCryptoServiceProvider())
             {
-                InitKey(sKey, des);
+                InitKey(sKey, aes);
                 using (MemoryStream ms = new MemoryStream())
                 {
-                    using (CryptoStream cs = new CryptoStream(ms, des.CreateDecryptor(), CryptoStreamMode.Write))
+                    using (CryptoStream cs = new CryptoStream(ms, aes.CreateDecryptor(), CryptoStreamMode.Write))
                     {
                         cs.Write(inputByteArray, 0, inputByteArray.Length);
                         cs.FlushFinalBlock();

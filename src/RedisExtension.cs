@@ -163,7 +163,7 @@ namespace CommonUtilities
 
         #endregion HashGetAllAsync
 
-        #region HasIncrementAsync2
+        #region HashIncrementByAsync
 
         /// <summary>
         /// A missing field counts as 0, so incrementing it by 5 returns 5. A field written by
@@ -184,7 +184,7 @@ namespace CommonUtilities
             return connectionMultiplexer.GetDatabase(databaseIndex).HashIncrementAsync(hashKey, key, value, commandFlags);
         }
 
-        #endregion HasIncrementAsync2
+        #endregion HashIncrementByAsync
 
         #region HashKeysAsync
 
@@ -352,7 +352,7 @@ namespace CommonUtilities
             }
             var value = await connectionMultiplexer.GetDatabase(databaseIndex).ListRightPopAsync(key, flags).ConfigureAwait(false);
 
-            return value == RedisValue.Null ? null : (value == RedisValue.Null ? null : _serializer.Deserialize<T>(value));
+            return value == RedisValue.Null ? null : _serializer.Deserialize<T>(value);
         }
 
         #endregion List

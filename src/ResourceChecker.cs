@@ -24,7 +24,7 @@ namespace CommonUtilities
     /// </summary>
     public class ResourceChecker : ResourceManager
     {
-        private readonly string p;
+        private readonly string _baseName;
 
 
         private static void InitServerConfig()
@@ -121,7 +121,7 @@ namespace CommonUtilities
                 InitServerConfig();
             }
 
-            this.p = p;
+            _baseName = p;
         }
 
         /// <summary>
@@ -133,7 +133,7 @@ namespace CommonUtilities
             var result = base.GetString(name, culture);
             if (result == null)
             {
-                if (p == "Forguncy.Properties.TutorialResource")
+                if (_baseName == "Forguncy.Properties.TutorialResource")
                 {
                     return null;
                 }

@@ -13,12 +13,12 @@ namespace CommonUtilities
 			// The property lookup ignores case. An unknown name returns an empty string rather
 			// than null.
 			var resourceName = resourceTemplate + targetResourceName;
-			var target_Text = typeof(Forguncy.Properties.Resources).GetProperty(resourceName,
+			var resourceProperty = typeof(Forguncy.Properties.Resources).GetProperty(resourceName,
 						BindingFlags.Static | BindingFlags.Public | BindingFlags.IgnoreCase);
 
-			if (target_Text != null)
+			if (resourceProperty != null)
 			{
-				return target_Text.GetValue(null, null) as string;
+				return resourceProperty.GetValue(null, null) as string;
 			}
 			return string.Empty;
 		}

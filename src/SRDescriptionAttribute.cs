@@ -10,12 +10,12 @@ namespace CommonUtilities
     /// </summary>
     public class SRDescriptionAttribute : DescriptionAttribute
     {
-        private string paramJoinString = null;
+        private string paramResourceName = null;
 
         public SRDescriptionAttribute(string name, string paramString = null)
            : base(name)
         {
-            this.paramJoinString = paramString;
+            this.paramResourceName = paramString;
         }
 
         /// <summary>
@@ -28,9 +28,9 @@ namespace CommonUtilities
             {
                 var resourceName = base.Description;
 
-                if (paramJoinString != null)
+                if (paramResourceName != null)
                 {
-                    return string.Format(Resources.ResourceManager.GetString(resourceName), Resources.ResourceManager.GetString(paramJoinString));
+                    return string.Format(Resources.ResourceManager.GetString(resourceName), Resources.ResourceManager.GetString(paramResourceName));
                 }
 
                 return Resources.ResourceManager.GetString(resourceName);

@@ -16,8 +16,8 @@ namespace CommonUtilities
         /// </summary>
         public static string GetForgetPasswordEmailContent(string url, string token, Dictionary<string, object> param)
         {
-            string reparameteredUrl = "{0}?token={1}";
-            reparameteredUrl = string.Format(reparameteredUrl, url, token);
+            string resetPasswordUrl = "{0}?token={1}";
+            resetPasswordUrl = string.Format(resetPasswordUrl, url, token);
             string template = GetForgetPasswordEmailContentTemplate();
             StringBuilder stringBuilder = new StringBuilder(template);
 
@@ -25,7 +25,7 @@ namespace CommonUtilities
             object userName = param["userName"];
             object email = param["email"];
             stringBuilder.Replace("%ForgotPSWLink%", forgetPasswordPageUrl == null ? string.Empty : forgetPasswordPageUrl.ToString());
-            stringBuilder.Replace("%RestPSWLink%", reparameteredUrl);
+            stringBuilder.Replace("%RestPSWLink%", resetPasswordUrl);
             stringBuilder.Replace("%UserName%", userName == null ? string.Empty : userName.ToString());
             stringBuilder.Replace("%UserEMail%", email == null ? string.Empty : email.ToString());
             return stringBuilder.ToString();

@@ -18,8 +18,8 @@ namespace CommonUtilities
         private static readonly ConcurrentDictionary<string, Type> _typeCache = new ConcurrentDictionary<string, Type>();
         private static readonly ConcurrentDictionary<string, Assembly> _assemblyCache = new ConcurrentDictionary<string, Assembly>();
 
-        private static readonly object _lockObj = new object();
-        private static readonly object _lockObj2 = new object();
+        private static readonly object _assemblyCacheLock = new object();
+        private static readonly object _typeCacheLock = new object();
 
 
         private const string STRING_TYPE_BASE64 = "Base64";
@@ -162,15 +162,15 @@ namespace CommonUtilities
         {
             if ((propertyValue is string) || (propertyValue is char))
             {
-                string strWhitespace = null;
+                string text = null;
                 bool containWhiteSpace = false;
                 if (propertyValue is string)
                 {
-                    strWhitespace = (string)propertyValue;
-                    for (int i = 0; i < strWhitespace.Length; i++)
+                    text = (string)propertyValue;
+                    for (int i = 0; i < text.Length; i++)
                     {
-                        char charWhitespace = strWhitespace[i];
-                        if (charWhitespace < 32 && charWhitespace >= 0)
+                        char ch = text[i];
+                        if (ch < 32 && ch >= 0)
                         {
                             containWhiteSpace = true;
                             break;
@@ -179,23 +179,23 @@ namespace CommonUtilities
                 }
                 if (propertyValue is char)
                 {
-                    char charWhitespace = (char)propertyValue;
-                    if (charWhitespace < 32 && charWhitespace >= 0)
+                    char ch = (char)propertyValue;
+                    if (ch < 32 && ch >= 0)
                     {
                         containWhiteSpace = true;
                     }
-                    strWhitespace = TypeDescriptor.GetConverter(propertyValue).ConvertToString(propertyValue);
+                    text = TypeDescriptor.GetConverter(propertyValue).ConvertToString(propertyValue);
                 }
 
                 w.WriteStartElement(propertyName);
 
                 if (containWhiteSpace)
                 {
-                    w.WriteAttributeString(STRING_TYPE_BASE64, Convert.ToBase64String(Encoding.Unicode.GetBytes(strWhitespace)));
+                    w.WriteAttributeString(STRING_TYPE_BASE64, Convert.ToBase64String(Encoding.Unicode.GetBytes(text)));
                 }
                 else
                 {
-                    w.WriteString(strWhitespace);
+                    w.WriteString(text);
                 }
                 w.WriteEndElement();
             }
@@ -208,8 +208,7 @@ namespace CommonUtilities
                 w.WriteStartElement(propertyName);
                 if (propertyValue != null)
                 {
-                    string x = TypeDescriptor.GetConverter(propertyValue).ConvertToString(propertyValue);
-                    w.WriteString(x);
+                    w.WriteString(TypeDescriptor.GetConverter(propertyValue).ConvertToString(propertyValue));
                 }
 
                 w.WriteEndElement();
@@ -267,9 +266,7 @@ namespace CommonUtilities
             {
                 PropertyDescriptor prop;
 
-                var nodeType = r.NodeType;
-
-                switch (nodeType)
+                switch (r.NodeType)
                 {
                     case XmlNodeType.Element:
 
@@ -292,9 +289,9 @@ namespace CommonUtilities
                                 Type listType = typeof(List<>);
                                 listType = listType.MakeGenericType(new Type[] { prop.PropertyType.GetElementType() });
 
-                                IList list2 = Activator.CreateInstance(listType) as IList;
-                                DeserializeList(r, list2, prop.Name);
-                                prop.SetValue(obj, listType.GetMethod("ToArray").Invoke(list2, null));
+                                IList elementList = Activator.CreateInstance(listType) as IList;
+                                DeserializeList(r, elementList, prop.Name);
+                                prop.SetValue(obj, listType.GetMethod("ToArray").Invoke(elementList, null));
 
                                 continue;
                             }
@@ -409,9 +406,7 @@ namespace CommonUtilities
                 bool isEmpty;
                 object o;
 
-                var nodeType = r.NodeType;
-
-                switch (nodeType)
+                switch (r.NodeType)
                 {
                     case XmlNodeType.Element:
 
@@ -656,7 +651,7 @@ namespace CommonUtilities
         {
             if (!_assemblyCache.TryGetValue(assemblyName, out assembly))
             {
-                lock (_lockObj)
+                lock (_assemblyCacheLock)
                 {
                     if (!_assemblyCache.TryGetValue(assemblyName, out assembly))
                     {
@@ -669,7 +664,7 @@ namespace CommonUtilities
             var key = $"{assembly.FullName}|{className}";
             if (!_typeCache.TryGetValue(key, out realType))
             {
-                lock (_lockObj2)
+                lock (_typeCacheLock)
                 {
                     if (!_typeCache.TryGetValue(key, out realType))
                     {
@@ -768,9 +763,7 @@ namespace CommonUtilities
 
         public static T DeserializeSimpleType<T>(XmlReader r)
         {
-            Type type = typeof(T);
-
-            return (T)DeserializeSimpleType(r, type);
+            return (T)DeserializeSimpleType(r, typeof(T));
         }
 
         public static object DeserializeSimpleType(XmlReader r, Type type)
@@ -827,8 +820,6 @@ namespace CommonUtilities
 
     public static class AssemblyResolveHelper
     {
-        private static readonly ConcurrentDictionary<string, Assembly> _assemblies = new ConcurrentDictionary<string, Assembly>(StringComparer.InvariantCultureIgnoreCase);
-
         public static void Resolve(AppDomain domain = null)
         {
             if (domain == null)

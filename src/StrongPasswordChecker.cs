@@ -14,7 +14,7 @@ namespace CommonUtilities
         private static readonly Regex _symbolPattern = new Regex(@"[;""=‘\,\/`\?\.|:\-~!@#\$%\^&\*\(\)_\+\{\}\[\]\(\)\\]+", RegexOptions.Singleline | RegexOptions.Compiled);
         private const int MinLength = 8;
         private const int MaxLength = 18;
-        private const int StrongRequiredLength = 3;
+        private const int StrongRequiredClassCount = 3;
 
         /// <summary>
         /// Rules are tried in order and the first failure is returned: length 8 to 18, then no
@@ -61,28 +61,28 @@ namespace CommonUtilities
         /// </summary>
         private static bool IsStrongPassword(string password)
         {
-            int result = 0;
+            int classCount = 0;
             if (_lowerCharPattern.IsMatch(password))
             {
-                result++;
+                classCount++;
             }
 
             if (_upperCharPattern.IsMatch(password))
             {
-                result++;
+                classCount++;
             }
 
             if (_numberPattern.IsMatch(password))
             {
-                result++;
+                classCount++;
             }
 
             if (_symbolPattern.IsMatch(password))
             {
-                result++;
+                classCount++;
             }
 
-            return (result >= StrongRequiredLength);
+            return (classCount >= StrongRequiredClassCount);
         }
     }
 }

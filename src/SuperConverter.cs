@@ -55,7 +55,7 @@ namespace CommonUtilities
 
             // Check for null or blank value.
             if (Object.Equals(value, DBNull.Value) || value == null ||
-                object.Equals(value, String.Empty) == true)
+                object.Equals(value, String.Empty))
             {
                 if (targetType.IsValueType && !isNullable)
                 {
@@ -115,11 +115,11 @@ namespace CommonUtilities
             }
 
             Type sourceType = value.GetType();
-            TypeConverter sourceTypeConverter2 = TypeDescriptor.GetConverter(sourceType);
+            TypeConverter sourceTypeDefaultConverter = TypeDescriptor.GetConverter(sourceType);
 
-            if (sourceTypeConverter2 != null && sourceTypeConverter2.CanConvertTo(targetType))
+            if (sourceTypeDefaultConverter != null && sourceTypeDefaultConverter.CanConvertTo(targetType))
             {
-                return sourceTypeConverter2.ConvertTo(null, GetCulture(formatProvider), value, targetType);
+                return sourceTypeDefaultConverter.ConvertTo(null, GetCulture(formatProvider), value, targetType);
             }
 
             if (targetTypeConverter != null && targetTypeConverter.CanConvertFrom(sourceType))
@@ -138,11 +138,11 @@ namespace CommonUtilities
                 sourceType = value.GetType();
             }
 
-            TypeConverter targetTypeConverter2 = TypeDescriptor.GetConverter(targetType);
+            TypeConverter targetTypeDefaultConverter = TypeDescriptor.GetConverter(targetType);
 
-            if (targetTypeConverter2 != null && targetTypeConverter2.CanConvertFrom(sourceType))
+            if (targetTypeDefaultConverter != null && targetTypeDefaultConverter.CanConvertFrom(sourceType))
             {
-                return targetTypeConverter2.ConvertFrom(null, GetCulture(formatProvider), value);
+                return targetTypeDefaultConverter.ConvertFrom(null, GetCulture(formatProvider), value);
             }
 
 
@@ -179,7 +179,6 @@ namespace CommonUtilities
 
         internal static object ParseString(string value, Type targetType, IFormatProvider formatProvider)
         {
-            object result = null;
             try
             {
                 MethodInfo mi = targetType.GetMethod("Parse", BindingFlags.Public | BindingFlags.Static, null, new Type[] {
@@ -213,7 +212,7 @@ namespace CommonUtilities
             {
 				throw new FormatException(string.Format(Forguncy.Properties.Resources.ConverterExceptionMessage, e.InnerException.Message, value), e.InnerException);
             }
-            return result;
+            return null;
         }
 
         private static CultureInfo GetCulture(IFormatProvider formatProvider)

@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 using System.IO;
-using System.Reflection;
 
 namespace CommonUtilities
 {
@@ -56,22 +55,22 @@ namespace CommonUtilities
         {
             try
             {
-                int maxWidthLocal = sourceImage.Width;
-                int maxHeightLocal = sourceImage.Height;
+                int width = sourceImage.Width;
+                int height = sourceImage.Height;
 
-                if (maxWidthLocal >= maxWidth)
+                if (width >= maxWidth)
                 {
-                    maxHeightLocal = maxHeightLocal * maxWidth / maxWidthLocal;
-                    maxWidthLocal = maxWidth;
+                    height = height * maxWidth / width;
+                    width = maxWidth;
                 }
 
-                if (maxHeightLocal >= maxHeight)
+                if (height >= maxHeight)
                 {
-                    maxWidthLocal = maxWidthLocal * maxHeight / maxHeightLocal;
-                    maxHeightLocal = maxHeight;
+                    width = width * maxHeight / height;
+                    height = maxHeight;
                 }
 
-                using (Bitmap bm = new Bitmap(maxWidthLocal, maxHeightLocal))
+                using (Bitmap bm = new Bitmap(width, height))
                 {
                     using (var bmGraph = Graphics.FromImage(bm))
                     {
@@ -81,7 +80,7 @@ namespace CommonUtilities
                         bmGraph.CompositingQuality = CompositingQuality.HighQuality;
                         bmGraph.SmoothingMode = SmoothingMode.HighQuality;
                         bmGraph.InterpolationMode = InterpolationMode.HighQualityBicubic;
-                        bmGraph.DrawImage(sourceImage, new Rectangle(0, 0, maxWidthLocal, maxHeightLocal), 0, 0, sourceImage.Width, sourceImage.Height, GraphicsUnit.Pixel);
+                        bmGraph.DrawImage(sourceImage, new Rectangle(0, 0, width, height), 0, 0, sourceImage.Width, sourceImage.Height, GraphicsUnit.Pixel);
                         // The output is always PNG data, even though the file name keeps the
                         // source extension.
                         bm.Save(newImagePath, ImageFormat.Png);
@@ -90,7 +89,7 @@ namespace CommonUtilities
             }
             catch(Exception ex)
             {
-                TraceHelper.TraceException(ex, (Assembly)null, "CreateCompessedImage");
+                TraceHelper.TraceException(ex, null, "CreateCompessedImage");
                 throw;
             }
         }
@@ -160,22 +159,22 @@ namespace CommonUtilities
             switch (mode)
             {
                 case AttachingImageSizeMode.Small:
-                    var p1 = GetAttachingImagePath(path, ".small");
-                    if (!File.Exists(p1))
+                    var smallPath = GetAttachingImagePath(path, ".small");
+                    if (!File.Exists(smallPath))
                     {
                         return path;
                     }
 
-                    return p1;
+                    return smallPath;
 
                 case AttachingImageSizeMode.Medium:
-                    var p2 = GetAttachingImagePath(path, ".medium");
-                    if (!File.Exists(p2))
+                    var mediumPath = GetAttachingImagePath(path, ".medium");
+                    if (!File.Exists(mediumPath))
                     {
                         return path;
                     }
 
-                    return p2;
+                    return mediumPath;
 
                 case AttachingImageSizeMode.Orginal:
                 default:

@@ -94,13 +94,13 @@ namespace CommonUtilities.Configuration
             get
             {
                 //放到公共文档下
-                var fgDesktopPath = Path.Combine(GlobalConfigurationManager.GetCommonDocumentsFolder(), "ForguncyServer");
-                if (!Directory.Exists(fgDesktopPath))
+                var appRootFolder = Path.Combine(GlobalConfigurationManager.GetCommonDocumentsFolder(), "ForguncyServer");
+                if (!Directory.Exists(appRootFolder))
                 {
-                    Directory.CreateDirectory(fgDesktopPath);
+                    Directory.CreateDirectory(appRootFolder);
                 }
 
-                return Path.Combine(fgDesktopPath, LoadBalancingConfigFileName);
+                return Path.Combine(appRootFolder, LoadBalancingConfigFileName);
             }
         }
 

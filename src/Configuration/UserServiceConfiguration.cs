@@ -199,9 +199,9 @@ namespace CommonUtilities.Configuration
                         case "ScheduleBackupIntervalDay":
                             // Parse failures keep the GetDefault() value; values outside the short
                             // range fail too.
-                            if (short.TryParse(reader.Value, out var interval2))
+                            if (short.TryParse(reader.Value, out var intervalDay))
                             {
-                                ScheduleBackupIntervalDay = interval2;
+                                ScheduleBackupIntervalDay = intervalDay;
                             }
                             break;
                         case "ScheduleBackupMaxCount":

@@ -141,11 +141,11 @@ namespace Forguncy.Common
         }
 
         var dirs = DirectoryContext.Instance.GetDirectories(path);
-        foreach (var f in dirs)
+        foreach (var dir in dirs)
         {
-          if (skipfolders == null || !skipfolders.Contains( Path.GetFileName(f)))
+          if (skipfolders == null || !skipfolders.Contains( Path.GetFileName(dir)))
           {
-            ClearFolder(f, true);
+            ClearFolder(dir, true);
           }
         }
 
@@ -329,12 +329,12 @@ namespace Forguncy.Common
         }
       }
 
-      foreach (var needDelFile in needDelDirs)
+      foreach (var needDelDir in needDelDirs)
       {
         // The folder is emptied first because its files may be read-only, which would make the
         // recursive Delete throw.
-        FileUtilities.EnsureCleanFolder(Path.Combine(dPath, needDelFile));
-        DirectoryContext.Instance.Delete(Path.Combine(dPath, needDelFile), true);
+        FileUtilities.EnsureCleanFolder(Path.Combine(dPath, needDelDir));
+        DirectoryContext.Instance.Delete(Path.Combine(dPath, needDelDir), true);
       }
     }
 
@@ -372,7 +372,6 @@ namespace Forguncy.Common
       {
         FileInfo fileInfo = null;
         FileInfo targetFileInfo = null;
-        string soucre = file;
         var target = dPath + Path.DirectorySeparatorChar + Path.GetFileName(file);
 
         // 未定义 filter 或 filter 保留该文件
@@ -382,7 +381,7 @@ namespace Forguncy.Common
           bool isExist = File.Exists(target);
           if (isExist)
           {
-            fileInfo = new FileInfo(soucre);
+            fileInfo = new FileInfo(file);
             targetFileInfo = new FileInfo(target);
           }
 
@@ -543,8 +542,8 @@ namespace Forguncy.Common
       info.Verb = "runas";
       info.CreateNoWindow = true;
       info.WindowStyle = ProcessWindowStyle.Hidden;
-      Process currentProcess = Process.Start(info);
-      currentProcess.WaitForExit();
+      Process process = Process.Start(info);
+      process.WaitForExit();
     }
 
     public static void CopyIfSourceExists(string sourceFileName, string targetFileName)
@@ -660,7 +659,6 @@ namespace Forguncy.Common
 
       foreach (var file in GetFiles(sPath))
       {
-        string soucre = file;
         var target = dPath + Path.DirectorySeparatorChar + Path.GetFileName(file);
 
         if (!IsMatchIgnoreFile(ignoreFiles,file))
@@ -668,13 +666,13 @@ namespace Forguncy.Common
           bool isExist = File.Exists(target);
           if (!isExist)
           {
-            FileContext.Instance.Move(soucre, target);
+            FileContext.Instance.Move(file, target);
           }
           else
           {
             if (isExist)
             {
-              fileInfo = new FileInfo(soucre);
+              fileInfo = new FileInfo(file);
               targetFileInfo = new FileInfo(target);
             }
 
@@ -794,8 +792,6 @@ namespace Forguncy.Common
     /// </summary>
     public static void ReduceFilesByMaxCount(string folder, string extension, int maxCount)
     {
-      // The query is lazy and reads the folder again for each use, so files that change between
-      // the count and the delete can shift which files are removed.
       var logs = Directory.GetFiles(folder).Select(f => new FileInfo(f)).Where(f => f.Extension == extension);
 
       int oldCount = logs.Count();

@@ -68,14 +68,14 @@ namespace Forguncy.Common
             {
                 index = newIndex;
             }
-            var trimedName = GetNewName(baseName, index, match.Success, duplicateNameMode);
-            while (existed.Contains(trimedName))
+            var newName = GetNewName(baseName, index, match.Success, duplicateNameMode);
+            while (existed.Contains(newName))
             {
                 index++;
-                trimedName = GetNewName(baseName, index, match.Success, duplicateNameMode);
+                newName = GetNewName(baseName, index, match.Success, duplicateNameMode);
             }
 
-            return trimedName;
+            return newName;
         }
 
         private static string GetNewName(string baseName, int index, bool isMatch, DuplicateNameMode duplicateNameMode)
@@ -95,8 +95,7 @@ namespace Forguncy.Common
 
         internal static void CheckUserServiceProeprtyName(string propertyName)
         {
-            var str = propertyName;
-            foreach (var ch in str)
+            foreach (var ch in propertyName)
             {
                 if (Char.IsControl(ch))
                 {

@@ -23,12 +23,12 @@ namespace Forguncy.Model
         /// </summary>
         IEnumerable<FlowProcessRole> FindGroupUserRole(string name)
         {
-            if (GroupUserInfoList.Any(s => s.GroupName == name))
+            if (GroupUserInfoList.Any(group => group.GroupName == name))
             {
-                var v = GroupUserInfoList.First(s => s.GroupName == name).GroupUsers;
-                foreach (string s in v)
+                var groupUsers = GroupUserInfoList.First(group => group.GroupName == name).GroupUsers;
+                foreach (string userName in groupUsers)
                 {
-                    yield return new FlowProcessRole(FlowProcessRoleType.User, s);
+                    yield return new FlowProcessRole(FlowProcessRoleType.User, userName);
                 }
             }
         }
